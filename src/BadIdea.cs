@@ -26,3 +26,11 @@ public class IdeaStep
     public StepActionType action;
     public float durationAtStep = 1f;
 }
+
+/// <summary>What Arthur does with an item at a step; None does nothing extra.</summary>
+public enum StepActionType
+{
+    None,
+    PickUp,
+    DropHere
+}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Audio;
 
 [CreateAssetMenu(menuName = "Scriptable Objects/Sounds SO", fileName = "Sounds SO")]
 public class SoundsSO : ScriptableObject
@@ -8,4 +9,24 @@ public class SoundsSO : ScriptableObject
     /// </summary>
     public SoundList[] sounds;
     public SoundList[] music;
+}
+
+[System.Serializable]
+public class SoundList
+{
+    public AudioClip[] sounds;
+    public AudioMixerGroup mixer;
+    public float volume;
+}
+
+// The values index SoundsSO.sounds and SoundsSO.music, in this order.
+public enum SoundType
+{
+    Click
+}
+
+public enum MusicType
+{
+    MainMenu,
+    Gameplay
 }
