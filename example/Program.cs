@@ -62,7 +62,9 @@ public static class Game
     public static bool Run(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+        float Number(int i) => i < words.Length && float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float value)
+            ? value : throw new FormatException();
+        string Name(IEnumerable<string> known) => words.Length > 1 && known.Contains(words[1]) ? words[1] : throw new FormatException();
         try
         {
             switch (words.FirstOrDefault())
@@ -72,20 +74,20 @@ public static class Game
                 case "press": attack.Press(true); break;
                 case "release": attack.Press(false); break;
                 case "move": move.Set(new Vector2(Number(1), Number(2))); break;
-                case "key": Input.downFrame[Enum.Parse<KeyCode>(words[1], true)] = Time.frameCount + 1; break;
-                case "slider": sliders[words[1]].slider.value = Number(2); sliders[words[1]].handler(Number(2)); break;
+                case "key": Input.downFrame[Enum.Parse<KeyCode>(Name(new[] { "escape" }), true)] = Time.frameCount + 1; break;
+                case "slider": sliders[Name(sliders.Keys)].slider.value = Number(2); sliders[words[1]].handler(Number(2)); break;
                 case "dropdown": dropdowns[0].value = (int)Number(1); dropdowns[1].value = (int)Number(2); break;
                 case "show": Console.Write(Show()); break;
                 case "click":
                     // A button acts inside a frame, as the UI's event system does.
-                    buttons[words[1]]();
+                    buttons[Name(buttons.Keys)]();
                     Engine.Frame();
                     break;
                 case null: break;
-                default: Console.WriteLine(Help); break;
+                default: throw new FormatException();
             }
         }
-        catch (Exception e) when (e is FormatException || e is KeyNotFoundException || e is IndexOutOfRangeException || e is ArgumentException)
+        catch (FormatException)
         {
             Console.WriteLine($"not understood: {line} ({Help}; buttons here: {string.Join(", ", buttons.Keys)}; sliders: {string.Join(", ", sliders.Keys)})");
         }
