@@ -291,12 +291,14 @@ public class JobTests
     {
         Play("click play");
         var lick = Object.FindObjectsByType<BadIdeaInstance>(FindObjectsSortMode.None).Single(i => i.data.ideaName == "Lick the outlet");
+        var nearOutletA = new Vector3(4f, 2f, 0f);
         Assert.Equal("OutletB", lick.GetNodeForStep(0, Vector3.zero).name);
-        Find<InteractableStepNode>("OutletB").Neutralize();
-        Assert.Equal("OutletA", lick.GetNodeForStep(0, Vector3.zero).name);
-        Assert.True(lick.IsViable());
+        Assert.Equal("OutletA", lick.GetNodeForStep(0, nearOutletA).name);
         Find<InteractableStepNode>("OutletA").Neutralize();
-        Assert.Null(lick.GetNodeForStep(0, Vector3.zero));
+        Assert.Equal("OutletB", lick.GetNodeForStep(0, nearOutletA).name);
+        Assert.True(lick.IsViable());
+        Find<InteractableStepNode>("OutletB").Neutralize();
+        Assert.Null(lick.GetNodeForStep(0, nearOutletA));
         Assert.False(lick.IsViable());
     }
 
