@@ -69,7 +69,7 @@ public static class Game
         {
             switch (words.FirstOrDefault())
             {
-                case "wait": for (int i = 0; i < Number(1) && !Engine.quit; i++) Engine.Frame(); break;
+                case "wait": for (int i = 0, frames = (int)Number(1); i < frames && !Engine.quit; i++) Engine.Frame(); break;
                 case "point": pointer.Set(new Vector2(Number(1), Number(2))); break;
                 case "press": attack.Press(true); break;
                 case "release": attack.Press(false); break;

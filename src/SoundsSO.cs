@@ -19,7 +19,7 @@ public class SoundList
     public float volume;
 }
 
-// The values index SoundsSO.sounds and SoundsSO.music, in this order.
+// SoundType values index SoundsSO.sounds and MusicType values SoundsSO.music, in this order.
 public enum SoundType
 {
     Click
