@@ -169,10 +169,9 @@ namespace UnityEngine
         internal static bool building, quit;
         internal static int sceneIndex, pendingScene = -1;
 
-        /// <summary>A fresh start, as a new run of the game: no objects, no saved settings, time running.</summary>
+        /// <summary>A fresh start, as a new run of the game: no saved settings, time running; the next Load clears the objects.</summary>
         internal static void Reset()
         {
-            foreach (var go in objects.ToArray()) Kill(go);
             pendingDestroy.Clear();
             PlayerPrefs.floats.Clear();
             Time.timeScale = 1f;
