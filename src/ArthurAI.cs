@@ -69,6 +69,7 @@ public class ArthurAI : MonoBehaviour
             {
                 agent.ResetPath();
             }
+            DropHeldItem();
             isExecutingStep = false; // Release a door-pause lock if one was in progress.
             LockOntoNewIdea();
             return;

@@ -73,7 +73,8 @@ public class AudioManager : MonoBehaviour
     {
         SoundList soundList = instance.SO.music[(int)music];
         AudioClip[] clips = soundList.sounds;
-        // Every music list needs at least one clip, and a second AudioSource must exist.
+        // Every music list needs at least one clip. Without a second AudioSource no music plays.
+        if (!instance.musicSource) return;
         AudioClip randomClip = clips[Random.Range(0, clips.Length)];
 
         instance.musicSource.outputAudioMixerGroup = soundList.mixer;

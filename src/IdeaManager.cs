@@ -29,6 +29,7 @@ public class IdeaManager : MonoBehaviour
     {
         ideaBubbleRenderer.sprite = ideaBubbles[0];
         secondaryBubbleRenderer[0].sprite = ideaSprite;
+        CancelInvoke(nameof(FadeOutIdeaBubble));
         Invoke(nameof(FadeOutIdeaBubble), 2f);
     }
 
@@ -50,6 +51,7 @@ public class IdeaManager : MonoBehaviour
                 secondaryBubbleImages[i].sprite = null;
             }
         }
+        CancelInvoke(nameof(FadeOutIdeaBubble));
         Invoke(nameof(FadeOutIdeaBubble), 4f);
     }
 

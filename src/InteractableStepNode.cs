@@ -55,9 +55,8 @@ public class InteractableStepNode : MonoBehaviour
 
         isAvailable = false;
 
-        // This needs a NeutralizableHazard on the same object; the reference is used without a
-        // null check.
-        Sprite neutralizedSprite = neutralizableHazard.NeutralizedSprite;
+        // A node without a NeutralizableHazard has no neutralized sprite.
+        Sprite neutralizedSprite = neutralizableHazard != null ? neutralizableHazard.NeutralizedSprite : null;
         if (neutralizedSprite != null && spriteRenderer != null)
         {
             spriteRenderer.sprite = neutralizedSprite;

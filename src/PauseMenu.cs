@@ -49,14 +49,15 @@ public class PauseMenu : MonoBehaviour
         }
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            // Escape closes settings first. Only with settings closed does it toggle the pause
-            // menu.
+            // Escape closes settings first. Only with settings closed, and while the timer runs
+            // (no end screen shown), does it toggle the pause menu.
             if (settings.activeSelf)
             {
                 settings.SetActive(false);
                 return;
             }
-            PauseGame();
+            if (timerRunning)
+                PauseGame();
         }
     }
 

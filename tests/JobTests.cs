@@ -116,6 +116,8 @@ public class JobTests
         Assert.Contains(ForkCause, Line("CauseText"));
         Assert.Contains("\"It took Arthur only \\n0h 0m ", Line("LossTimeText"));
         Assert.StartsWith("scene 1, timeScale 0", Game.Show());
+        Type("key escape", "wait 1", "key escape", "wait 1");
+        Assert.StartsWith("scene 1, timeScale 0", Game.Show());
     }
 
     [Fact]
@@ -135,6 +137,12 @@ public class JobTests
         Find<InteractableStepNode>("Bath").Neutralize();
         Assert.Contains("Level Clear! No bad ideas left.", Type("wait 1"));
         Assert.Contains("\"In:0h 0m ", Line("WinTimeText"));
+
+        // The toaster cut off as a locked door does it, with no counter item.
+        Play("click play", "wait 160");
+        Find<InteractableStepNode>("Toaster").Neutralize();
+        Type("wait 30");
+        Assert.True((Find<InteractableStepNode>("Fork").transform.position - Find<Transform>("CarrySocket").position).magnitude > 1f);
     }
 
     [Fact]
