@@ -75,7 +75,7 @@ public static class Game
                 case "release": attack.Press(false); break;
                 case "move": move.Set(new Vector2(Number(1), Number(2))); break;
                 case "key": Input.downFrame[Enum.Parse<KeyCode>(Name(new[] { "escape" }), true)] = Time.frameCount + 1; break;
-                case "slider": sliders[Name(sliders.Keys)].slider.value = Number(2); sliders[words[1]].handler(Number(2)); break;
+                case "slider": var (slider, handler) = sliders[Name(sliders.Keys)]; slider.value = Number(2); handler(slider.value); break;
                 case "dropdown": dropdowns[0].value = (int)Number(1); dropdowns[1].value = (int)Number(2); break;
                 case "show": Console.Write(Show()); break;
                 case "click":
