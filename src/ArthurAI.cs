@@ -270,7 +270,7 @@ public class ArthurAI : MonoBehaviour
 
     private void RotateTowards(Vector3 targetWorldPosition)
     {
-        Vector2 lookDir = (Vector2)(targetWorldPosition - transform.position);
+        Vector2 lookDir = targetWorldPosition - transform.position;
         if (lookDir.sqrMagnitude > 0.001f)
         {
             float targetAngle = (Mathf.Atan2(lookDir.y, lookDir.x) * Mathf.Rad2Deg) + angleOffset;
