@@ -8,8 +8,8 @@ public class HazardNode : MonoBehaviour
     [SerializeField]
     private Transform interactionPoint; // Usually located slightly in front of the object
 
-    public UnityEngine.Events.UnityEvent onInteracted;
-    public UnityEngine.Events.UnityEvent onNeutralized;
+    public UnityEvent onInteracted;
+    public UnityEvent onNeutralized;
 
     // Read-only access
     public BadIdea Data => data;
