@@ -64,14 +64,7 @@ public class ArthurAI : MonoBehaviour
 
         if (!currentIdea.IsViable())
         {
-            StopAllCoroutines();
-            if (agent.isActiveAndEnabled && agent.isOnNavMesh)
-            {
-                agent.ResetPath();
-            }
-            DropHeldItem();
-            isExecutingStep = false; // Release a door-pause lock if one was in progress.
-            LockOntoNewIdea();
+            InterruptIdea();
             return;
         }
 
